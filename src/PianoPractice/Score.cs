@@ -371,13 +371,14 @@ namespace PianoPractice
                     {
                         accidentals.Add(0);
                     }
-                    // Ledger lines run one step apart from one step beyond the staff until they
-                    // pass the head centre. They are drawn during layout, before the heads, so the
-                    // heads cover them.
+                    // Ledger lines run one step apart from one step beyond the staff up to the
+                    // one through the head centre; the quarter step of slack keeps that line under
+                    // float rounding and the next one out. They are drawn during layout, before the
+                    // heads, so the heads cover them.
                     if (offset > hMid + step2)
                     {
                         float i1 = hMid + step3;
-                        while (i1 < offset + stepDiv2)
+                        while (i1 < offset + stepDiv2 + stepDiv4)
                         {
                             g.DrawLine(linePen, w - step2 - horDisplacement, i1, w - step2 - horDisplacement + step2, i1);
                             i1 += step;
@@ -386,7 +387,7 @@ namespace PianoPractice
                     else if (offset < hMid - step2)
                     {
                         float i1 = hMid - step3;
-                        while (i1 > offset + stepDiv2)
+                        while (i1 > offset + stepDiv4)
                         {
                             g.DrawLine(linePen, w - step2 - horDisplacement, i1, w - step2 - horDisplacement + step2, i1);
                             i1 -= step;
