@@ -51,7 +51,7 @@ namespace Midi
 
         public override string ToString()
         {
-            return Letter + (Accidental > 0 ? new string('#', Accidental) : new string('b', -Accidental));
+            return Letter + (Accidental == 1 ? "#" : Accidental == -1 ? "b" : "");
         }
 
         public static bool operator ==(Note a, Note b) { return a.Letter == b.Letter && a.Accidental == b.Accidental; }
