@@ -15,17 +15,15 @@ namespace Midi
         public int Octave() { return number / 12 - 1; }
         public int PositionInOctave() { return number % 12; }
 
-        // A black key is spelled from the white key below it with a sharp, or from the one above
-        // it with a flat; a white key spells the same both ways.
-        public Note NotePreferringSharps()
+        public Note NotePreferringSharps() { return Spell(1); }
+        public Note NotePreferringFlats() { return Spell(-1); }
+
+        // A black key is spelled from the white key below it with a sharp (1), or from the one
+        // above it with a flat (-1); a white key spells the same both ways.
+        private Note Spell(int accidental)
         {
             int p = PositionInOctave();
-            return Note.IsBlack(p) ? new Note(Note.Letters[p - 1], 1) : new Note(Note.Letters[p], 0);
-        }
-        public Note NotePreferringFlats()
-        {
-            int p = PositionInOctave();
-            return Note.IsBlack(p) ? new Note(Note.Letters[p + 1], -1) : new Note(Note.Letters[p], 0);
+            return Note.IsBlack(p) ? new Note(Note.Letters[p - accidental], accidental) : new Note(Note.Letters[p], 0);
         }
     }
 
