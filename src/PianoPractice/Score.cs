@@ -113,6 +113,8 @@ namespace PianoPractice
         protected override void OnResize(EventArgs e)
         {
             // Dropping the cached images makes OnPaint rescale them to the new step size.
+            if (key != null) key.Dispose();
+            if (logo != null) logo.Dispose();
             key = null;
             logo = null;
             base.OnResize(e);
@@ -157,6 +159,7 @@ namespace PianoPractice
                         hLine = h / 150;
                         // DrawPitches also uses this pen for ledger lines, so it must exist before
                         // any pitch is drawn.
+                        if (linePen != null) linePen.Dispose();
                         linePen = new Pen(lineBrushLight, hLine);
                     }
                     #endregion
@@ -190,7 +193,7 @@ namespace PianoPractice
                         // The clef is five steps tall, one step more than the staff, and keeps its
                         // aspect ratio. For a 100x200 image and step 10: keyh is 50, ratio is 0.25
                         // and keyw is 25.
-                        key = new Bitmap(Resources.clave_de_sol);
+                        using (Image res = Resources.clave_de_sol) key = new Bitmap(res);
                         keyw = key.Size.Width;
                         keyh = key.Size.Height;
                         keyh = step * 5;
@@ -204,7 +207,7 @@ namespace PianoPractice
                     {
                         // The logo is only sized here. DrawPitches paints it on every note head,
                         // so it must be built before any DrawPitches call.
-                        logo = new Bitmap(Resources.logo);
+                        using (Image res = Resources.logo) logo = new Bitmap(res);
                         logow = logo.Size.Width;
                         logoh = logo.Size.Height;
                         logoh = step;
@@ -240,6 +243,7 @@ namespace PianoPractice
                             SizeF txSize; Font f;
                             ResizeText(g, this.TextTopRight, out f, out txSize);
                             g.DrawString(this.TextTopRight, f, Brushes.Red, w - txSize.Width, 0);
+                            if (f != this.Font) f.Dispose();
                         }
                         #endregion
                         #endregion
@@ -262,9 +266,12 @@ namespace PianoPractice
                             {
                                 // The secondary text is a quarter of the main size. It sits just
                                 // right of the main text and is centred on its height.
+                                Font main = f;
                                 f = new Font(f.FontFamily, f.Size / 4f);
+                                if (main != this.Font) main.Dispose();
                                 g.DrawString(this.TextTopLeftBis, f, Brushes.Black, txSize.Width, (txSize.Height / 2f) - g.MeasureString(this.TextTopLeftBis, f).Height / 2f);
                             }
+                            if (f != this.Font) f.Dispose();
                         }
                         #endregion
                     }
@@ -289,17 +296,23 @@ namespace PianoPractice
             {
                 while (txSize.Width < w / 3)
                 {
+                    Font old = f;
                     f = new Font(f.FontFamily, f.Size + 2f);
+                    if (old != this.Font) old.Dispose();
                     txSize = g.MeasureString(text, f);
                 }
                 while (txSize.Width > w / 3)
                 {
+                    Font old = f;
                     f = new Font(f.FontFamily, f.Size - 1f);
+                    if (old != this.Font) old.Dispose();
                     txSize = g.MeasureString(text, f);
                 }
                 while (txSize.Height > hMid - step2)
                 {
+                    Font old = f;
                     f = new Font(f.FontFamily, f.Size - 1f);
+                    if (old != this.Font) old.Dispose();
                     txSize = g.MeasureString(text, f);
                 }
             }
@@ -517,6 +530,9 @@ namespace PianoPractice
                 }
                 catch (Exception) { }
             }
+            fill.Dispose();
+            lineCurrent.Dispose();
+            stroke.Dispose();
         }
         #endregion Painting
     }
