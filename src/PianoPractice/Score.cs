@@ -413,7 +413,7 @@ namespace PianoPractice
                     // so the second one alternates between half a step right and back.
                     if (i > 0) //not first element so there's previous element
                     {
-                        if (pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 1) //next semitone up
+                        if (pi.Octave() == pis[i - 1].Octave() && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 1) //next semitone up
                         {
                             // Same letter means a natural and its sharp, such as C and C#. The
                             // second is moved a full step right, and the previous one is pulled
@@ -438,7 +438,7 @@ namespace PianoPractice
                                 }
                             }
                         }
-                        else if (pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 2) //next tone up (2 semitones)
+                        else if (pi.Octave() == pis[i - 1].Octave() && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 2) //next tone up (2 semitones)
                         {
                             if (hors[i - 1] == 0)
                             {
@@ -450,7 +450,7 @@ namespace PianoPractice
                             }
                         }
                         #region special cases G4-C5 / B5-C5 : displace by -0.5 or 0.5 and N.
-                        else if (pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 3 && (pi.PositionInOctave() == 3 || pi.PositionInOctave() == 8 || pi.PositionInOctave() == 10)) //D# = 3, G# = 8, A# = 10
+                        else if (pi.Octave() == pis[i - 1].Octave() && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 3 && (pi.PositionInOctave() == 3 || pi.PositionInOctave() == 8 || pi.PositionInOctave() == 10)) //D# = 3, G# = 8, A# = 10
                         {
                             if (hors[i - 1] == 0)
                             {
