@@ -152,9 +152,12 @@ namespace Costura
 
         public static Assembly ResolveAssembly(string assemblyName)
     {
-        if (nullCache.ContainsKey(assemblyName))
+        lock (nullCache)
         {
-            return null;
+            if (nullCache.ContainsKey(assemblyName))
+            {
+                return null;
+            }
         }
 
         var requestedAssemblyName = new AssemblyName(assemblyName);
@@ -172,7 +175,10 @@ namespace Costura
         {
             // The failure is cached before the retargetable fallback, so a failing fallback is not
             // retried either.
-            nullCache.Add(assemblyName, true);
+            lock (nullCache)
+            {
+                nullCache[assemblyName] = true;
+            }
 
             if (requestedAssemblyName.Flags == AssemblyNameFlags.Retargetable)
             {
