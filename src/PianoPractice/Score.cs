@@ -266,9 +266,7 @@ namespace PianoPractice
                             {
                                 // The secondary text is a quarter of the main size. It sits just
                                 // right of the main text and is centred on its height.
-                                Font main = f;
-                                f = new Font(f.FontFamily, f.Size / 4f);
-                                if (main != this.Font) main.Dispose();
+                                f = Resized(f, f.Size / 4f);
                                 g.DrawString(this.TextTopLeftBis, f, Brushes.Black, txSize.Width, (txSize.Height / 2f) - g.MeasureString(this.TextTopLeftBis, f).Height / 2f);
                             }
                             if (f != this.Font) f.Dispose();
@@ -296,27 +294,32 @@ namespace PianoPractice
             {
                 while (txSize.Width < w / 3)
                 {
-                    Font old = f;
-                    f = new Font(f.FontFamily, f.Size + 2f);
-                    if (old != this.Font) old.Dispose();
+                    f = Resized(f, f.Size + 2f);
                     txSize = g.MeasureString(text, f);
                 }
                 while (txSize.Width > w / 3)
                 {
-                    Font old = f;
-                    f = new Font(f.FontFamily, f.Size - 1f);
-                    if (old != this.Font) old.Dispose();
+                    f = Resized(f, f.Size - 1f);
                     txSize = g.MeasureString(text, f);
                 }
                 while (txSize.Height > hMid - step2)
                 {
-                    Font old = f;
-                    f = new Font(f.FontFamily, f.Size - 1f);
-                    if (old != this.Font) old.Dispose();
+                    f = Resized(f, f.Size - 1f);
                     txSize = g.MeasureString(text, f);
                 }
             }
             catch { }
+        }
+
+        /// <summary>
+        /// A font of the same family at the new size. The font it replaces is disposed unless it
+        /// is the control's own; when the new size throws, nothing is disposed.
+        /// </summary>
+        private Font Resized(Font old, float size)
+        {
+            Font f = new Font(old.FontFamily, size);
+            if (old != this.Font) old.Dispose();
+            return f;
         }
 
         /// <summary>
@@ -413,7 +416,8 @@ namespace PianoPractice
                     // so the second one alternates between half a step right and back.
                     if (i > 0) //not first element so there's previous element
                     {
-                        if (pi.Octave() == pis[i - 1].Octave() && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 1) //next semitone up
+                        bool sameOctave = pi.Octave() == pis[i - 1].Octave();
+                        if (sameOctave && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 1) //next semitone up
                         {
                             // Same letter means a natural and its sharp, such as C and C#. The
                             // second is moved a full step right, and the previous one is pulled
@@ -438,7 +442,7 @@ namespace PianoPractice
                                 }
                             }
                         }
-                        else if (pi.Octave() == pis[i - 1].Octave() && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 2) //next tone up (2 semitones)
+                        else if (sameOctave && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 2) //next tone up (2 semitones)
                         {
                             if (hors[i - 1] == 0)
                             {
@@ -450,7 +454,7 @@ namespace PianoPractice
                             }
                         }
                         #region special cases G4-C5 / B5-C5 : displace by -0.5 or 0.5 and N.
-                        else if (pi.Octave() == pis[i - 1].Octave() && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 3 && (pi.PositionInOctave() == 3 || pi.PositionInOctave() == 8 || pi.PositionInOctave() == 10)) //D# = 3, G# = 8, A# = 10
+                        else if (sameOctave && pi.PositionInOctave() - pis[i - 1].PositionInOctave() == 3 && (pi.PositionInOctave() == 3 || pi.PositionInOctave() == 8 || pi.PositionInOctave() == 10)) //D# = 3, G# = 8, A# = 10
                         {
                             if (hors[i - 1] == 0)
                             {
