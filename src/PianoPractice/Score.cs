@@ -393,20 +393,20 @@ namespace PianoPractice
                     // heads, so the heads cover them.
                     if (offset > hMid + step2)
                     {
-                        float i1 = hMid + step3;
-                        while (i1 < offset + stepDiv2 + stepDiv4)
+                        float ledgerY = hMid + step3;
+                        while (ledgerY < offset + stepDiv2 + stepDiv4)
                         {
-                            g.DrawLine(linePen, w - step2 - horDisplacement, i1, w - step2 - horDisplacement + step2, i1);
-                            i1 += step;
+                            g.DrawLine(linePen, w - step2 - horDisplacement, ledgerY, w - step2 - horDisplacement + step2, ledgerY);
+                            ledgerY += step;
                         }
                     }
                     else if (offset < hMid - step2)
                     {
-                        float i1 = hMid - step3;
-                        while (i1 > offset + stepDiv4)
+                        float ledgerY = hMid - step3;
+                        while (ledgerY > offset + stepDiv4)
                         {
-                            g.DrawLine(linePen, w - step2 - horDisplacement, i1, w - step2 - horDisplacement + step2, i1);
-                            i1 -= step;
+                            g.DrawLine(linePen, w - step2 - horDisplacement, ledgerY, w - step2 - horDisplacement + step2, ledgerY);
+                            ledgerY -= step;
                         }
                     }
                     offsets.Add(offset);
