@@ -195,7 +195,6 @@ namespace PianoPractice
                         // and keyw is 25.
                         using (Image res = Resources.clave_de_sol) key = new Bitmap(res);
                         keyw = key.Size.Width;
-                        keyh = key.Size.Height;
                         keyh = step * 5;
                         float ratio = keyh / key.Size.Height;
                         keyw = ratio * keyw;
@@ -209,7 +208,6 @@ namespace PianoPractice
                         // so it must be built before any DrawPitches call.
                         using (Image res = Resources.logo) logo = new Bitmap(res);
                         logow = logo.Size.Width;
-                        logoh = logo.Size.Height;
                         logoh = step;
                         float ratio = logoh / logo.Size.Height;
                         logow = ratio * logow;
