@@ -13,8 +13,8 @@ namespace PianoPractice
     {
         #region Size ###########################################################
         /// <summary>
-        /// Number of history columns the layout reserves; the paint loop below shows at most 10
-        /// earlier chords.
+        /// Number of earlier chords drawn; the layout reserves one more column for the current
+        /// chord.
         /// </summary>
         private const int HISTORY_LENGTH = 10;
 
@@ -219,13 +219,13 @@ namespace PianoPractice
                         // Splits the space between the staff margins into 11 columns. Column n has
                         // its left edge at w - step2 - n * horDisplacement. At 442 px wide with
                         // step 10, each column is 36.5 px.
-                        float horDisplacement = (w - step4) / 11;
+                        float horDisplacement = (w - step4) / (HISTORY_LENGTH + 1);
 
                         #region history notes
                         int l = History.Count;
                         // Draws History[l-1] down to History[l-10], newest nearest the current
                         // chord. Index 0 is never drawn.
-                        int minim = Math.Min(l, 11);
+                        int minim = Math.Min(l, HISTORY_LENGTH + 1);
                         for (int i = 1; i < minim; i++)
                         {
                             Item last = History[l - i];
