@@ -130,23 +130,15 @@ namespace Costura
             assemblyData = ReadStream(stream);
         }
 
-        using (var unzippedStream = LoadStream(symbolNames, name))
+        using (var symbolStream = LoadStream(symbolNames, name))
         {
-            try
+            if (symbolStream != null)
             {
-                if (unzippedStream != null)
-                {
-                    var symbolData = ReadStream(unzippedStream);
+                var symbolData = ReadStream(symbolStream);
 
-                    return Assembly.Load(assemblyData, symbolData);
-                }
+                return Assembly.Load(assemblyData, symbolData);
             }
-            finally
-            {
-                if (unzippedStream != null) unzippedStream.Dispose();
-            }
-            Assembly assemblyLoaded = Assembly.Load(assemblyData);
-            return assemblyLoaded;
+            return Assembly.Load(assemblyData);
         }
     }
 
